@@ -246,18 +246,19 @@ namespace TangoInternal
         private byte[] unziP(byte[] input)
         {
             int twins;
+            IZipper zipper;
             int zippertype = input[0];
             // The algorithm comes from the header byte, not from the constructor's choice, so data
             // from either algorithm unzips here. Empty input throws, and the Unzip wrappers
             // replace that with "Tango.Unzip".
             if (input[0] >= ALGOSHIFT)
             {
-                _zipper = new GZip();
+                zipper = new GZip();
                 twins = zippertype - ALGOSHIFT;
             }
             else
             {
-                _zipper = new LZMCA();
+                zipper = new LZMCA();
                 twins = zippertype;
             }
             byte[] inner = new byte[input.Length - 1];
@@ -270,7 +271,7 @@ namespace TangoInternal
                 // it. A count of 0 matches no chunks, so the result is empty.
                 if (twins == 1)
                 {
-                    _zipper.Unzip(instream, outstream);
+                    zipper.Unzip(instream, outstream);
                     outer = outstream.ToArray();
                 }
                 else
@@ -292,7 +293,7 @@ namespace TangoInternal
                     }
                     Parallel.For(0, twins, (i) =>
                     {
-                        _zipper.Unzip(inputs[i], outputs[i]);
+                        zipper.Unzip(inputs[i], outputs[i]);
                     });
 
                     for (int i = 0; i < twins; i++)

@@ -46,6 +46,15 @@ namespace TangoInternal.Tests
             Assert.Equal(Data, new Zipper(reader).Unzip(new Zipper(writer).Zip(Data)));
         }
 
+        [Fact]
+        public void UnzipLeavesTheZippersOwnAlgorithm()
+        {
+            Zipper zipper = new Zipper(Tango.CompressionAlgo.GZip1);
+            zipper.Unzip(new Zipper(Tango.CompressionAlgo.LZMA1).Zip(Data));
+
+            Assert.Equal(Data, new Zipper().Unzip(zipper.Zip(Data)));
+        }
+
         [Theory]
         [InlineData(Tango.CompressionAlgo.GZip8)]
         [InlineData(Tango.CompressionAlgo.LZMA8)]

@@ -24,7 +24,7 @@ namespace TangoInternal
         public void Unzip(Stream instream, Stream outstream)
         {
             byte[] properties = new byte[PROPERTIES];
-            instream.Read(properties, 0, PROPERTIES);
+            instream.ReadExactly(properties, 0, PROPERTIES);
             using (LzmaStream lzma = new LzmaStream(properties, instream, instream.Length - instream.Position, -1))
             {
                 lzma.CopyTo(outstream);

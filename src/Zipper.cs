@@ -112,16 +112,15 @@ namespace TangoInternal
             if (_compressionAlgo == Tango.CompressionAlgo.None) throw new Exception("CompressionAlgo not set");
             if (_processors == 1)
             {
-                // Reading starts at the stream's current Position, but the buffer is sized to the
-                // whole Length. Callers should pass the stream positioned at 0.
-                byte[] bytes = new byte[instream.Length];
+                // Reading starts at the stream's current Position and takes the bytes left there.
+                byte[] bytes = new byte[instream.Length - instream.Position];
                 instream.Read(bytes, 0, bytes.Length);
                 byte[] outer = singlezip(bytes);
                 outstream.Write(outer, 0, outer.Length);
             }
             else
             {
-                byte[] bytes = new byte[instream.Length];
+                byte[] bytes = new byte[instream.Length - instream.Position];
                 instream.Read(bytes, 0, bytes.Length);
                 byte[] outer = multizip(bytes);
                 outstream.Write(outer, 0, outer.Length);
@@ -133,7 +132,7 @@ namespace TangoInternal
         {
             try
             {
-                byte[] bytes = new byte[instream.Length];
+                byte[] bytes = new byte[instream.Length - instream.Position];
                 instream.Read(bytes, 0, bytes.Length);
                 byte[] unz = unziP(bytes);
                 outstream.Write(unz, 0, unz.Length);
@@ -148,7 +147,7 @@ namespace TangoInternal
         {
             if (_compressionAlgo == Tango.CompressionAlgo.None) throw new Exception("CompressionAlgo not set");
 
-            byte[] bytes = new byte[instream.Length];
+            byte[] bytes = new byte[instream.Length - instream.Position];
             instream.Read(bytes, 0, bytes.Length);
             if (_processors == 1) return singlezip(bytes);
             else return multizip(bytes);
@@ -157,7 +156,7 @@ namespace TangoInternal
         {
             try
             {
-                byte[] bytes = new byte[instream.Length];
+                byte[] bytes = new byte[instream.Length - instream.Position];
                 instream.Read(bytes, 0, bytes.Length);
                 return unziP(bytes);
             }

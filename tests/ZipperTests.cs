@@ -36,6 +36,15 @@ namespace TangoInternal.Tests
             Assert.Equal(Data, unzipped.ToArray());
             Assert.Equal(0L, unzipped.Position);
             Assert.Equal(Data, zipper.Unzip(new MemoryStream(zipper.Zip(new MemoryStream(Data)))));
+
+            MemoryStream rest = new MemoryStream(Data);
+            rest.Position = 2;
+            Assert.Equal(Data.Skip(2), zipper.Unzip(new MemoryStream(zipper.Zip(rest))));
+            MemoryStream prefixed = new MemoryStream();
+            prefixed.WriteByte(0);
+            prefixed.Write(new Zipper(Tango.CompressionAlgo.LZMA1).Zip(Data));
+            prefixed.Position = 1;
+            Assert.Equal(Data, zipper.Unzip(prefixed));
         }
 
         [Theory]

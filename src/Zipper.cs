@@ -30,7 +30,7 @@ namespace TangoInternal
                     _algoShift += ALGOSHIFT;
                     break;
                 case Tango.CompressionAlgo.LZMA1:
-                    _zipper = new LZMCA();
+                    _zipper = new LZMA();
                     _processors = 1;
                     break;
                 case Tango.CompressionAlgo.GZip2:
@@ -39,7 +39,7 @@ namespace TangoInternal
                     _algoShift += ALGOSHIFT;
                     break;
                 case Tango.CompressionAlgo.LZMA2:
-                    _zipper = new LZMCA();
+                    _zipper = new LZMA();
                     _processors = 2;
                     break;
                 case Tango.CompressionAlgo.GZip4:
@@ -48,7 +48,7 @@ namespace TangoInternal
                     _algoShift += ALGOSHIFT;
                     break;
                 case Tango.CompressionAlgo.LZMA4:
-                    _zipper = new LZMCA();
+                    _zipper = new LZMA();
                     _processors = 4;
                     break;
                 case Tango.CompressionAlgo.GZip8:
@@ -57,7 +57,7 @@ namespace TangoInternal
                     _algoShift += ALGOSHIFT;
                     break;
                 case Tango.CompressionAlgo.LZMA8:
-                    _zipper = new LZMCA();
+                    _zipper = new LZMA();
                     _processors = 8;
                     break;
                 case Tango.CompressionAlgo.GZip_All:
@@ -69,7 +69,7 @@ namespace TangoInternal
                     _algoShift += ALGOSHIFT;
                     break;
                 case Tango.CompressionAlgo.LZMA_All:
-                    _zipper = new LZMCA();
+                    _zipper = new LZMA();
                     _processors = Environment.ProcessorCount;
                     if (_processors > 2 && (_processors % 2) != 0) _processors--;
                     break;
@@ -257,7 +257,7 @@ namespace TangoInternal
             }
             else
             {
-                zipper = new LZMCA();
+                zipper = new LZMA();
                 twins = zippertype;
             }
             byte[] inner = new byte[input.Length - 1];

@@ -8,7 +8,7 @@ namespace TangoInternal
     /// bytes that the decoder needs, and the data ends with the end marker, so an empty input
     /// round-trips
     /// </summary>
-    public class LZMCA : IZipper
+    public class LZMA : IZipper
     {
         private const int PROPERTIES = 5;
 

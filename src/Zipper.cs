@@ -99,7 +99,7 @@ namespace TangoInternal
         {
             try
             {
-                return unziP(input);
+                return unzip(input);
             }
             catch (Exception)
             {
@@ -134,7 +134,7 @@ namespace TangoInternal
             {
                 byte[] bytes = new byte[instream.Length - instream.Position];
                 instream.Read(bytes, 0, bytes.Length);
-                byte[] unz = unziP(bytes);
+                byte[] unz = unzip(bytes);
                 outstream.Write(unz, 0, unz.Length);
                 outstream.Position = 0L;
             }
@@ -158,7 +158,7 @@ namespace TangoInternal
             {
                 byte[] bytes = new byte[instream.Length - instream.Position];
                 instream.Read(bytes, 0, bytes.Length);
-                return unziP(bytes);
+                return unzip(bytes);
             }
             catch (Exception)
             {
@@ -187,9 +187,9 @@ namespace TangoInternal
             // Every chunk gets len / p bytes, and the last one also takes the remainder. For
             // example, 10 bytes on 4 processors split as 2, 2, 2, 4. Input shorter than the chunk
             // count leaves the earlier chunks empty.
-            int comp = input.Length / _processors;
-            int compJ = input.Length % _processors;
-            int compK = comp + compJ;
+            int chunkSize = input.Length / _processors;
+            int remainder = input.Length % _processors;
+            int lastChunkSize = chunkSize + remainder;
             byte[] outer;
             byte[] bytes;
             using (MemoryStream instreamS = new MemoryStream(input))
@@ -198,13 +198,13 @@ namespace TangoInternal
                 MemoryStream[] outputs = new MemoryStream[_processors];
                 for (int i = 0; i < _processors - 1; i++)
                 {
-                    bytes = new byte[comp];
-                    instreamS.Read(bytes, 0, comp);
+                    bytes = new byte[chunkSize];
+                    instreamS.Read(bytes, 0, chunkSize);
                     inputs[i] = new MemoryStream(bytes);
                     outputs[i] = new MemoryStream();
                 }
-                bytes = new byte[compK];
-                instreamS.Read(bytes, 0, compK);
+                bytes = new byte[lastChunkSize];
+                instreamS.Read(bytes, 0, lastChunkSize);
                 inputs[_processors - 1] = new MemoryStream(bytes);
                 outputs[_processors - 1] = new MemoryStream();
 
@@ -214,7 +214,7 @@ namespace TangoInternal
                 });
                 MemoryStream outt = new MemoryStream();
                 // Chunks are written in input order, each with a 4-byte length in BitConverter
-                // byte order. unziP relies on that order and byte order to concatenate the chunks
+                // byte order. unzip relies on that order and byte order to concatenate the chunks
                 // back into the original.
                 for (int i = 0; i < _processors - 1; i++)
                 {
@@ -223,7 +223,7 @@ namespace TangoInternal
                     outt.Write(bytes, 0, bytes.Length);
                 }
                 bytes = outputs[_processors - 1].ToArray();
-                // The last chunk also gets a length prefix, because unziP reads a prefix for every
+                // The last chunk also gets a length prefix, because unzip reads a prefix for every
                 // chunk.
                 outt.Write(BitConverter.GetBytes(bytes.Length), 0, 4);
                 outt.Write(bytes, 0, bytes.Length);
@@ -242,9 +242,9 @@ namespace TangoInternal
 
         }
 
-        private byte[] unziP(byte[] input)
+        private byte[] unzip(byte[] input)
         {
-            int twins;
+            int chunks;
             IZipper zipper;
             int zippertype = input[0];
             // The algorithm comes from the header byte, not from the constructor's choice, so data
@@ -253,12 +253,12 @@ namespace TangoInternal
             if (input[0] >= ALGOSHIFT)
             {
                 zipper = new GZip();
-                twins = zippertype - ALGOSHIFT;
+                chunks = zippertype - ALGOSHIFT;
             }
             else
             {
                 zipper = new LZMA();
-                twins = zippertype;
+                chunks = zippertype;
             }
             byte[] inner = new byte[input.Length - 1];
             Buffer.BlockCopy(input, 1, inner, 0, inner.Length);
@@ -268,7 +268,7 @@ namespace TangoInternal
             {
                 // A count of 1 means a bare stream with no length prefixes, as singlezip writes
                 // it. A count of 0 matches no chunks, so the result is empty.
-                if (twins == 1)
+                if (chunks == 1)
                 {
                     zipper.Unzip(instream, outstream);
                     outer = outstream.ToArray();
@@ -276,9 +276,9 @@ namespace TangoInternal
                 else
                 {
                     byte[] bytes = new byte[4];
-                    MemoryStream[] inputs = new MemoryStream[twins];
-                    MemoryStream[] outputs = new MemoryStream[twins];
-                    for (int i = 0; i < twins; i++)
+                    MemoryStream[] inputs = new MemoryStream[chunks];
+                    MemoryStream[] outputs = new MemoryStream[chunks];
+                    for (int i = 0; i < chunks; i++)
                     {
                         if (instream.Read(bytes, 0, 4) != 4) throw new Exception("Tango.Unzip");
                         int l = BitConverter.ToInt32(bytes, 0);
@@ -290,17 +290,17 @@ namespace TangoInternal
                         inputs[i] = new MemoryStream(inner);
                         outputs[i] = new MemoryStream();
                     }
-                    Parallel.For(0, twins, (i) =>
+                    Parallel.For(0, chunks, (i) =>
                     {
                         zipper.Unzip(inputs[i], outputs[i]);
                     });
 
-                    for (int i = 0; i < twins; i++)
+                    for (int i = 0; i < chunks; i++)
                     {
                         inner = outputs[i].ToArray();
                         outstream.Write(inner, 0, inner.Length);
                     }
-                    for (int i = 0; i < twins; i++)
+                    for (int i = 0; i < chunks; i++)
                     {
                         inputs[i].Close(); inputs[i] = null;
                         outputs[i].Close(); outputs[i] = null;

@@ -133,9 +133,9 @@ namespace TangoInternal
                 });
                 if (last != 0)
                 {
-                    byte[] tuf = new byte[last];
-                    generate(0, tuf);
-                    Buffer.BlockCopy(tuf, 0, output, outputSize - last, last);
+                    byte[] tail = new byte[last];
+                    generate(0, tail);
+                    Buffer.BlockCopy(tail, 0, output, outputSize - last, last);
                 }
             }
         }
@@ -216,7 +216,7 @@ namespace TangoInternal
                 states[i][10] = RL(IV10, i + _processors);
                 states[i][11] = RL(IV11, i + _processors);
                 states[i][12] = RL(IV12, i + _processors);
-                states[i][13] = RL(IV4, i + _processors);
+                states[i][13] = RL(IV13, i + _processors);
                 states[i][14] = RL(IV14, i + _processors);
                 states[i][15] = RL(IV15, i + _processors);
 
@@ -239,17 +239,17 @@ namespace TangoInternal
         /// <param name="array">Bytes to translate</param>
         private void core(byte[] array)
         {
-            int __size = array.Length;
-            if (__size <= BLOCK)
+            int size = array.Length;
+            if (size <= BLOCK)
             {
-                Buffer.BlockCopy(array, 0, M, 0, __size);
-                counterIncrement(128UL);
+                Buffer.BlockCopy(array, 0, M, 0, size);
+                counterIncrement(BLOCK);
                 setLastBlock();
                 Transform(0);
             }
             else
             {
-                int end = __size - BLOCK;
+                int end = size - BLOCK;
                 int offset = 0;
                 int ss = 0;
                 do
@@ -259,7 +259,7 @@ namespace TangoInternal
                     Transform(ss++ % _processors);
                     offset = offset + BLOCK;
                 } while (offset < end);
-                Buffer.BlockCopy(array, offset, M, 0, __size - offset);
+                Buffer.BlockCopy(array, offset, M, 0, size - offset);
                 counterIncrement((ulong)offset);
                 setLastBlock();
                 Transform(ss++ % _processors);
